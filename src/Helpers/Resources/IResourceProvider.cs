@@ -1,0 +1,7 @@
+namespace Bright.ChatBotConnector.Helpers.Resources
+{
+    public interface IResourceProvider
+    {
+        string GetResourceString(string resourceName);
+    }
+}
