@@ -34,7 +34,7 @@ namespace Bright.ChatBotConnector.Controllers
         public MvcHtmlString Index()
         {
             
-            var pageData = RoutingHelper.UrlToPageData(HttpContext.Current?.Request.Url.AbsoluteUri, _urlResolver, _contentLoader);
+            var pageData = RoutingHelper.UrlToPageData(System.Web.HttpContext.Current?.Request.Url.AbsoluteUri, _urlResolver, _contentLoader);
             var pagePath = RoutingHelper.GetPagePath(_contentRouteHelper, _contentRepository);
             if (!string.IsNullOrEmpty(pagePath) && pageData != null)
             {

@@ -12,7 +12,6 @@ using EPiServer.Logging;
 using EPiServer.ServiceLocation;
 using EPiServer.Web.Routing;
 using System;
-using EPiServer.SpecializedProperties;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;

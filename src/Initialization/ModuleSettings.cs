@@ -3,11 +3,8 @@
  * link.
  */
 using EPiServer.Core;
-using EPiServer.Editor;
 using EPiServer.Framework;
-using EPiServer.Framework.Localization;
 using EPiServer.PlugIn;
-using EPiServer.Shell.Modules;
 
 namespace Bright.ChatBotConnector.Initialization
 {

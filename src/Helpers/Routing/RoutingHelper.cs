@@ -11,7 +11,6 @@ namespace Bright.ChatBotConnector.Helpers.Routing
 
 	using EPiServer;
 	using EPiServer.Core;
-	using EPiServer.Web;
 	using EPiServer.Web.Routing;
 
 	public class RoutingHelper

@@ -13,7 +13,6 @@ using EPiServer;
 using EPiServer.Core;
 using EPiServer.Data.Dynamic;
 using EPiServer.ServiceLocation;
-using EPiServer.Shell.Composition;
 
 using Bright.ChatBotConnector.Helpers.Resources;
 using Bright.ChatBotConnector.Models.DataModels;
