@@ -39,6 +39,34 @@ namespace Bright.ChatBotConnector.Helpers
 		    return " checked='true'";
 	    }
 
+	    /// <summary>
+	    /// Renders the node and its children as nested list items with a checkbox each. Field names
+	    /// follow the node's place under prefix (PagesTree, PagesTree.Children[0], ...), so the form
+	    /// binds back to PagesTree with each node's Guid, PageName, Id and Selected.
+	    /// </summary>
+	    public static MvcHtmlString RenderPagesTree(this HtmlHelper helper, PageNode rootNode, string prefix)
+	    {
+		    if (rootNode == null)
+		    {
+			    return MvcHtmlString.Empty;
+		    }
+		    var li = new TagBuilder("li");
+		    li.InnerHtml = string.Format("<label><input type='checkbox' name='{0}.Selected' value='true'{1} /> {2}</label>", prefix, GetChecked(rootNode), HttpUtility.HtmlEncode(rootNode.PageName))
+		                   + Hidden(prefix + ".Selected", "false") + Hidden(prefix + ".Guid", rootNode.Guid) + Hidden(prefix + ".PageName", rootNode.PageName)
+		                   + (rootNode.Id == null ? "" : Hidden(prefix + ".Id.StoreId", rootNode.Id.StoreId) + Hidden(prefix + ".Id.ExternalId", rootNode.Id.ExternalId))
+		                   + "<ul>" + string.Concat((rootNode.Children ?? new List<PageNode>()).Select((child, i) => helper.RenderPagesTree(child, prefix + ".Children[" + i + "]"))) + "</ul>";
+		    return new MvcHtmlString(li.ToString());
+	    }
+
+	    private static string Hidden(string name, object value)
+	    {
+		    var input = new TagBuilder("input");
+		    input.MergeAttribute("type", "hidden");
+		    input.MergeAttribute("name", name);
+		    input.MergeAttribute("value", value?.ToString() ?? "");
+		    return input.ToString(TagRenderMode.SelfClosing);
+	    }
+
 		/// <summary>
 		/// Only the first tab gets defaultOpenId and the "-selected" class suffix; every later tab
 		/// gets tabsDefaultId. For names [General, Pages] and className "tab", the first li gets
