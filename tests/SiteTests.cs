@@ -209,7 +209,8 @@ namespace Bright.ChatBotConnector.Tests
             var saved = _site.Send(HttpMethod.Post, Admin + "/Save", fields);
             Assert.Equal("/" + Admin, saved.Headers.Location.OriginalString);
             var stored = new Form(_site.Get($"{Admin}/Edit?id={Ids(_site.Get(Admin)).Single()}"));
-            Assert.Equal(fields.Where(f => f.Key != "ConfigurationId" && !f.Key.Contains(".Id.")), stored.Where(f => f.Key != "ConfigurationId" && !f.Key.Contains(".Id.")));
+            Func<KeyValuePair<string, string>, bool> kept = f => f.Key != "ConfigurationId" && !f.Key.Contains(".Id.");
+            Assert.Equal(fields.Where(kept), stored.Where(kept));
         }
 
         [Fact]
