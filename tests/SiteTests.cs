@@ -68,7 +68,7 @@ namespace Bright.ChatBotConnector.Tests
             foreach (Match field in Regex.Matches(html, "<input\\b[^>]*>|<textarea\\b[^>]*>[^<]*"))
             {
                 var attributes = Regex.Matches(field.Value, "(\\w+)=[\"']([^\"']*)[\"']").Cast<Match>().ToDictionary(a => a.Groups[1].Value, a => WebUtility.HtmlDecode(a.Groups[2].Value));
-                if (attributes.ContainsKey("name") && (!field.Value.Contains("type=\"checkbox\"") && !field.Value.Contains("type='checkbox'") || field.Value.Contains("checked")))
+                if (attributes.ContainsKey("name") && (!attributes.TryGetValue("type", out var type) || type != "checkbox" || field.Value.Contains("checked")))
                 {
                     Add(new KeyValuePair<string, string>(attributes["name"], attributes.ContainsKey("value") ? attributes["value"] : WebUtility.HtmlDecode(field.Value.Substring(field.Value.IndexOf('>') + 1).TrimStart('\r', '\n'))));
                 }
