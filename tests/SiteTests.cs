@@ -259,14 +259,14 @@ namespace Bright.ChatBotConnector.Tests
         public void Job10_TheScriptHoldsTheCognigyOptionsAndBothClientResources()
         {
             _site.Send(HttpMethod.Post, Admin + "/Save", new Form(_site.Get(Admin + "AddAction")).Set("ConfigName", "Script").Set("BasicConfig.BaseUrl", "https://endpoint.example/socket")
-                .Set("BasicConfig.UrlToken", "token").Set("BasicConfig.ColorScheme", "1a2b3c").Set("BasicConfig.HeaderLogoUrl", "/logo.png").Set("BasicConfig.GetStartedText", "Hello")
+                .Set("BasicConfig.UrlToken", "token").Set("BasicConfig.ColorScheme", "1a2b3c").Set("BasicConfig.HeaderLogoUrl", "/logo.png").Set("BasicConfig.GetStartedText", "Hello </script> world")
                 .Tick("IsEnabled").Tick("en").Tick("About"));
             var script = Script("en/about");
 
             Assert.Matches("\"baseUrl\": \"https://endpoint.example/socket\",\\s*\"URLToken\": \"token\"", script);
             Assert.Contains("\"colorScheme\": \"#1a2b3c\"", script);
             Assert.Contains("\"headerLogoUrl\": \"/logo.png\"", script);
-            Assert.Contains("\"getStartedText\": \"Hello\"", script);
+            Assert.Contains("\"getStartedText\": \"Hello \\u003c/script\\u003e world\"", script);
             Assert.Contains("<link rel=\"stylesheet\" type=\"text/css\" href=\"/modules/_protected/Bright.ChatBotConnector/ClientResources/styles.css\" />", script);
             var fixes = Regex.Match(script, "<script type=\"text/javascript\" src=\"/([^\"]*cognigyFixes.js)\"></script>\\s*<script type=\"text/javascript\" src=\"https://downloads.cognigy.com/").Groups[1].Value;
             Assert.Contains("function FixCognigyStyle", _site.Get(fixes));

@@ -156,11 +156,13 @@ namespace Bright.ChatBotConnector.Models.DataModels
         {
             // Indented output keeps the inline options readable. With NullValueHandling.Ignore,
             // any null string, such as an unset SessionId, is dropped instead of being written as
-            // null.
+            // null. EscapeHtml writes <, >, &, ' and " in strings as \u escapes, so a text such as
+            // "</script>" cannot end the inline script block.
             return JsonConvert.SerializeObject(this, Formatting.Indented, new JsonSerializerSettings()
             {
                 ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
-                NullValueHandling = NullValueHandling.Ignore
+                NullValueHandling = NullValueHandling.Ignore,
+                StringEscapeHandling = StringEscapeHandling.EscapeHtml
             });
         }
     }
