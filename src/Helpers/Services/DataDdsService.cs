@@ -73,19 +73,19 @@ namespace Bright.ChatBotConnector.Helpers.Services
                     return;
                 }
 
-                store.Items<ConfigurationItemDataModel>().ToList().ForEach(e =>
+                store.Items<ConfigurationItemDataModel>().ToList().ForEach(configuration =>
                 {
                     // The new node takes its parent's Selected state in each configuration. If the
                     // parent is selected in configuration A and missing from B, the page is
                     // selected in A and unselected in B. Every configuration is saved, whatever
                     // its parent state.
-                    PageNode c = new PageNode(newPage.Content as PageData)
+                    PageNode newNode = new PageNode(newPage.Content as PageData)
                     {
-                        Selected = e.Pages.FirstOrDefault(p => p.Guid == newParentPageData.ContentGuid.ToString())?.Selected ?? false,
+                        Selected = configuration.Pages.FirstOrDefault(p => p.Guid == newParentPageData.ContentGuid.ToString())?.Selected ?? false,
                     };
 
-                    e.Pages.Add(c);
-                    store.Save(e); 
+                    configuration.Pages.Add(newNode);
+                    store.Save(configuration); 
                 });
             }
 
@@ -132,12 +132,12 @@ namespace Bright.ChatBotConnector.Helpers.Services
         {
             using (var store = DynamicDataStoreFactory.Instance.GetOrCreateStore(typeof(ConfigurationItemDataModel)))
             {
-                var controlation = store.Items<ConfigurationItemDataModel>().FirstOrDefault(item => item.Id.StoreId == id);
+                var configuration = store.Items<ConfigurationItemDataModel>().FirstOrDefault(item => item.Id.StoreId == id);
                 // An unknown id gives an empty view model, and its tree is built from an empty
                 // saved list, so every page starts unselected.
-                var vm = controlation?.ToViewModel() ?? new ConfigurationItemViewModel();
+                var vm = configuration?.ToViewModel() ?? new ConfigurationItemViewModel();
 
-                var flatData = (controlation != null && controlation.Pages != null) ? controlation.Pages.ToList() : new List<PageNode>();
+                var flatData = (configuration != null && configuration.Pages != null) ? configuration.Pages.ToList() : new List<PageNode>();
 
                 // The tree always starts at the site root page, so selections are shown for the
                 // whole site.
