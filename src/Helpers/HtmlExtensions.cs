@@ -124,9 +124,7 @@ namespace Bright.ChatBotConnector.Helpers
                 return MvcHtmlString.Empty;
             }
 
-            TagBuilder tag = new TagBuilder("label")
-            {
-            };
+            TagBuilder tag = new TagBuilder("label");
 
             tag.MergeAttributes(htmlAttributes);
             // GetFullHtmlFieldId applies the template prefix and turns the expression text into an
@@ -135,7 +133,7 @@ namespace Bright.ChatBotConnector.Helpers
             tag.InnerHtml = labelText; // Add the text
             // Reads the hint that HintAttribute.OnMetadataCreated stored under ValueKey;
             // properties without the attribute yield null and get no hint span.
-            string hint = (string)(((Dictionary<string, object>)ModelMetadata.FromLambdaExpression(expression, html.ViewData).AdditionalValues).FirstOrDefault(m => m.Key == HintAttribute.ValueKey).Value);
+            string hint = (string)metadata.AdditionalValues.FirstOrDefault(m => m.Key == HintAttribute.ValueKey).Value;
             if (!string.IsNullOrEmpty(hint))
             {
                 // The label text and the hint are set as InnerHtml, so both go into the markup

@@ -12,7 +12,7 @@ namespace Bright.ChatBotConnector.Helpers
     {
         public static IEnumerable<PageData> FilterOutSystemPages(this IEnumerable<PageData> collection)
         {
-            return collection.Filter(m => m.ContentLink.ID != (ContentReference.WasteBasket.ID));
+            return collection.Filter(m => m.ContentLink.ID != ContentReference.WasteBasket.ID);
         }
         
     }

@@ -75,7 +75,7 @@ namespace Bright.ChatBotConnector.Helpers
 
         private void InitCompleteHandler(object sender, EventArgs e)
         {
-            HttpApplication.RegisterModule((typeof(CustomHttpModule)));
+            HttpApplication.RegisterModule(typeof(CustomHttpModule));
         }
 
         public void Uninitialize(InitializationEngine context)

@@ -54,7 +54,7 @@ namespace Bright.ChatBotConnector.Helpers.Routing
 
 		public static string GetPagePath(IContentRouteHelper contentRouteHelper, IContentRepository contentRepository)
 		{
-			if ((contentRouteHelper == null || contentRouteHelper.ContentLink == null || contentRouteHelper.Content == null || contentRepository == null))
+			if (contentRouteHelper == null || contentRouteHelper.ContentLink == null || contentRouteHelper.Content == null || contentRepository == null)
 			{
 				return string.Empty;
 			}

@@ -112,7 +112,7 @@ namespace Bright.ChatBotConnector.Helpers.Services
             {
                 // Matches an existing record by the numeric store ID inside its identity; a
                 // ConfigurationId with no match leaves alreadyExist null.
-                var alreadyExist = (ConfigurationItemDataModel)store.Items<ConfigurationItemDataModel>().FirstOrDefault(m => m.Id.StoreId == userInput.ConfigurationId);
+                var alreadyExist = store.Items<ConfigurationItemDataModel>().FirstOrDefault(m => m.Id.StoreId == userInput.ConfigurationId);
 
                 var toSave = userInput.ToDataModel();
                 if (alreadyExist != null)
@@ -150,7 +150,7 @@ namespace Bright.ChatBotConnector.Helpers.Services
         {
             using (var store = DynamicDataStoreFactory.Instance.GetOrCreateStore(typeof(ConfigurationItemDataModel)))
             {
-                var toDelete = (ConfigurationItemDataModel)store.Items<ConfigurationItemDataModel>().FirstOrDefault(m => m.Id.StoreId == id);
+                var toDelete = store.Items<ConfigurationItemDataModel>().FirstOrDefault(m => m.Id.StoreId == id);
                 if (toDelete != null)
                 {
                     // An id with no stored record is ignored; the method returns null either way.
