@@ -45,11 +45,11 @@ namespace Bright.ChatBotConnector.Initialization
         {
             // Removing before adding keeps a repeated Init on the same application from
             // subscribing twice; removing a handler that is not attached does nothing.
-            context.PostRequestHandlerExecute -= Context_EndRequest;
-            context.PostRequestHandlerExecute += Context_EndRequest;
+            context.PostRequestHandlerExecute -= Context_PostRequestHandlerExecute;
+            context.PostRequestHandlerExecute += Context_PostRequestHandlerExecute;
         }
 
-        private void Context_EndRequest(object sender, EventArgs e)
+        private void Context_PostRequestHandlerExecute(object sender, EventArgs e)
         {
             if (!(sender is HttpApplication)
                  || _urlResolver == null
