@@ -30,14 +30,14 @@ namespace Bright.ChatBotConnector.Initialization
         // Cognigy script settings
         private static readonly string COGNIGY_SCRIPT_VERSION = "v1.1.11";
         /// <summary>
-        /// Holds one double-quote character, not a slash, so the link below comes out wrapped in
-        /// quotes for use as an attribute value.
+        /// One double-quote character, so the link below comes out wrapped in quotes for use as an
+        /// attribute value.
         /// </summary>
-        private static readonly string _SLASH = "\"";
+        private static readonly string _QUOTE = "\"";
         /// <summary>
         /// The version is inserted between the fixed folder and the file name, and the whole string
         /// starts and ends with a quote.
         /// </summary>
-        public static readonly string COGNIGY_SCRIPT_LINK = $"{_SLASH}https://downloads.cognigy.com/CognigyWebchat/{COGNIGY_SCRIPT_VERSION}/cognigyWebChat.js{_SLASH}";
+        public static readonly string COGNIGY_SCRIPT_LINK = $"{_QUOTE}https://downloads.cognigy.com/CognigyWebchat/{COGNIGY_SCRIPT_VERSION}/cognigyWebChat.js{_QUOTE}";
     }
 }
