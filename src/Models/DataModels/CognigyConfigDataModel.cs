@@ -7,6 +7,7 @@
  */
 using Newtonsoft.Json;
 using Bright.ChatBotConnector.Helpers.Resources;
+using Bright.ChatBotConnector.Initialization;
 using Bright.ChatBotConnector.Models.ViewModels;
 using System;
 using System.ComponentModel.DataAnnotations;
@@ -139,7 +140,7 @@ namespace Bright.ChatBotConnector.Models.DataModels
             // init resolves, so it must be defined on the page by then.
             var htmlScript = builder
                              .AppendLine(resourceProvider.GetResourceString("SolleRa.ChatBotConnector.cognigyFixes") + Environment.NewLine)
-                             .AppendLine("<script type=\"text/javascript\" src=\"https://downloads.cognigy.com/CognigyWebchat/v1.1.11/cognigyWebChat.js\"></script>")
+                             .AppendLine("<script type=\"text/javascript\" src=" + ModuleSettings.COGNIGY_SCRIPT_LINK + "></script>")
                              .AppendLine(resourceProvider.GetResourceString("SolleRa.ChatBotConnector.styles") + Environment.NewLine)
                              .AppendLine("<script>")
                              .AppendLine("const cognigyOptions = " + ToJson() + ";")
