@@ -45,9 +45,9 @@ namespace Bright.ChatBotConnector.Helpers.Services
 
         }
 
-        public DataDdsService(IContentLoader contentLoader, IContentEvents contentEvents, IResourceProvider clientResourceService)
+        public DataDdsService(IContentLoader contentLoader, IContentEvents contentEvents, IResourceProvider resourceProvider)
         {
-            _resourceProvider = clientResourceService;
+            _resourceProvider = resourceProvider;
             _contentLoader = contentLoader;
 
             contentEvents.CreatedContent -= OnCreatedContent;
