@@ -2,8 +2,7 @@
  * Widens the Razor view engine's search paths so the module's views are found under either the
  * EPiServer path or the protected modules path. Full views always resolve to Index.cshtml in a
  * folder named after the controller ({1}), whatever view name is requested. Partial views resolve
- * by name ({0}). Union drops the repeated partial-view entries, which leaves two new locations
- * added after the defaults.
+ * by name ({0}). Each list gets two new locations after the defaults.
  */
 namespace Bright.ChatBotConnector.Helpers
 {
@@ -23,9 +22,7 @@ namespace Bright.ChatBotConnector.Helpers
             PartialViewLocationFormats = PartialViewLocationFormats.Union(new[]
             {
                 "~/EPiServer/Bright.ChatBotConnector/Views/{0}.cshtml",
-                "~/modules/_protected/Bright.ChatBotConnector/Views/{0}.cshtml",
-                "~/EPiServer/Bright.ChatBotConnector/Views/{0}.cshtml",
-                "~/modules/_protected/Bright.ChatBotConnector/Views/{0}.cshtml",
+                "~/modules/_protected/Bright.ChatBotConnector/Views/{0}.cshtml"
             }).ToArray();
         }
     }
