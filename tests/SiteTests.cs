@@ -1,6 +1,6 @@
 /*
- * One test a job, through the example site as example/start serves it: the admin screens by their
- * URLs and forms, as a browser fills them, and the pages that get the webchat script.
+ * Tests through the example site as example/start serves it: the admin screens by their URLs and
+ * forms, as a browser fills them, and the pages that get the webchat script.
  */
 using System;
 using System.Collections.Generic;
@@ -147,7 +147,7 @@ namespace Bright.ChatBotConnector.Tests
         }
 
         [Fact]
-        public void Job1_TheListShowsEveryConfigurationWithLinksToEditDeleteAndAdd()
+        public void TheListShowsEveryConfigurationWithLinksToEditDeleteAndAdd()
         {
             var id = Save("Listed", false);
             var list = _site.Get(Admin);
@@ -158,7 +158,7 @@ namespace Bright.ChatBotConnector.Tests
         }
 
         [Fact]
-        public void Job2_AddShowsAnEmptyFormWithThePageTreeButNoWasteBasketAndTheEnabledLanguages()
+        public void AddShowsAnEmptyFormWithThePageTreeButNoWasteBasketAndTheEnabledLanguages()
         {
             var form = new Form(_site.Get(Admin + "AddAction"));
             Assert.Equal("", form["ConfigName"]);
@@ -169,7 +169,7 @@ namespace Bright.ChatBotConnector.Tests
         }
 
         [Fact]
-        public void Job3_EditShowsTheStoredConfigurationAndSavesItAgainUnderItsId()
+        public void EditShowsTheStoredConfigurationAndSavesItAgainUnderItsId()
         {
             var id = Save("Edited", true, "News");
             var form = new Form(_site.Get($"{Admin}/Edit?id={id}"));
@@ -182,7 +182,7 @@ namespace Bright.ChatBotConnector.Tests
         }
 
         [Fact]
-        public void Job4_DeleteRemovesTheConfigurationAndShowsTheList()
+        public void DeleteRemovesTheConfigurationAndShowsTheList()
         {
             var kept = Save("Kept", false);
             var deleted = Save("Deleted", false);
@@ -193,7 +193,7 @@ namespace Bright.ChatBotConnector.Tests
         }
 
         [Fact]
-        public void Job5_SaveStoresEveryFieldAndAnInvalidFormStoresNothing()
+        public void SaveStoresEveryFieldAndAnInvalidFormStoresNothing()
         {
             var fields = new Form(_site.Get(Admin + "AddAction")).Set("ConfigName", "Saved").Set("BasicConfig.BaseUrl", "https://endpoint.example/socket").Set("BasicConfig.UrlToken", "token")
                 .Set("BasicConfig.GetStartedText", "Hello").Set("BasicConfig.GetStartedPayload", "start").Set("BasicConfig.GetStartedButtonText", "Go").Set("BasicConfig.InputPlaceholder", "Ask")
@@ -214,7 +214,7 @@ namespace Bright.ChatBotConnector.Tests
         }
 
         [Fact]
-        public void Job6_TheEditFormAloneIsServed()
+        public void TheEditFormAloneIsServed()
         {
             var form = _site.Get(Admin + "/Add");
             Assert.Contains($"action=\"/{Admin}/Save\"", form);
@@ -222,7 +222,7 @@ namespace Bright.ChatBotConnector.Tests
         }
 
         [Fact]
-        public void Job7_APageTickedByAnEnabledAutomaticConfigurationEndsWithTheScriptInItsLanguage()
+        public void APageTickedByAnEnabledAutomaticConfigurationEndsWithTheScriptInItsLanguage()
         {
             var id = Save("Automatic", false, "About");
             Assert.Matches("</html>\\s*<script.*Cognigy.init[^<]*</script>\\s*$", Script("en/about").Replace("\n", " "));
@@ -234,7 +234,7 @@ namespace Bright.ChatBotConnector.Tests
         }
 
         [Fact]
-        public void Job8_APageThatCallsRenderChatBotGetsTheScriptOfAManualConfigurationOnly()
+        public void APageThatCallsRenderChatBotGetsTheScriptOfAManualConfigurationOnly()
         {
             Assert.Null(Script("en/news"));
             Save("Manual", true, "News", "About");
@@ -243,7 +243,7 @@ namespace Bright.ChatBotConnector.Tests
         }
 
         [Fact]
-        public void Job9_ANewPageIsAddedToEveryConfigurationTickedAsItsParent()
+        public void ANewPageIsAddedToEveryConfigurationTickedAsItsParent()
         {
             var ticked = Save("Parent ticked", false, "About");
             var unticked = Save("Parent unticked", true, "News");
@@ -256,7 +256,7 @@ namespace Bright.ChatBotConnector.Tests
         }
 
         [Fact]
-        public void Job10_TheScriptHoldsTheCognigyOptionsAndBothClientResources()
+        public void TheScriptHoldsTheCognigyOptionsAndBothClientResources()
         {
             _site.Send(HttpMethod.Post, Admin + "/Save", new Form(_site.Get(Admin + "AddAction")).Set("ConfigName", "Script").Set("BasicConfig.BaseUrl", "https://endpoint.example/socket")
                 .Set("BasicConfig.UrlToken", "token").Set("BasicConfig.ColorScheme", "1a2b3c").Set("BasicConfig.HeaderLogoUrl", "/logo.png").Set("BasicConfig.GetStartedText", "Hello </script> world")
